@@ -42,7 +42,7 @@ namespace Subassembly
 				}
 				else//Proxy dll has been generated, but the template file doesn't exist
 				{
-					return;//Won't recompile
+					//Won't recompile, load the existing dll
 				}
 			}
 			
@@ -94,6 +94,7 @@ namespace Subassembly
 			catch( System.Exception )
 			{
 				//Error happens
+				throw;
 			}
 		}
 

@@ -60,6 +60,8 @@ namespace Subassembly.Tests
 			Assert.DoesNotContain("rebuilt", Run(true));
 			File.SetLastWriteTime(_template, File.GetLastWriteTime(_proxy).AddMinutes(1));
 			Assert.Contains("Draw CH_DE_Kabelkanalformstein_dreizuegig_V2020 b3db591f7a1045bb996998c7245ee3ef.xaml 13.0.613.0 rebuilt", Run(true));
+			File.Delete(_template);
+			Assert.Contains("rebuilt", Run(true));
 		}
 
 		[Fact]
@@ -69,6 +71,8 @@ namespace Subassembly.Tests
 			Assert.Contains("Failed to compile assembly from source!", Run(false));
 			File.Delete(_template);
 			Assert.Contains("FileNotFoundException", Run(false));
+			File.WriteAllText(_template, "public class X { }");
+			Assert.Contains("TypeLoadException", Run(false));
 		}
 	}
 }
