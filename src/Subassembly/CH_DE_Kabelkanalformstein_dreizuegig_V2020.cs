@@ -49,8 +49,7 @@ namespace Subassembly
 			if( isRecompile )
 			{
 				//Get codes
-				string codes_temp = File.ReadAllText( templateFile );
-				string codes = codes_temp.Replace("%SubassemblyClassName_Proxy%", "CH_DE_Kabelkanalformstein_dreizuegig_V2020");
+				string codes = File.ReadAllText( templateFile ).Replace("%SubassemblyClassName_Proxy%", "CH_DE_Kabelkanalformstein_dreizuegig_V2020");
 				
 				codes = codes.Replace("%XamlFileName_Proxy%", "b3db591f7a1045bb996998c7245ee3ef");
 				
