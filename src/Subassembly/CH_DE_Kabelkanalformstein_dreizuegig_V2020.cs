@@ -56,7 +56,7 @@ namespace Subassembly
 				codes = codes.Replace("%Version_Proxy%", "13.0.613.0");
 				
 				//Get the assemblies referenced
-				string[] assembliesReferenes = new string[]
+				string[] assembliesReferenced = new string[]
 					{
 						"System.Windows.Forms.dll",
 
@@ -68,7 +68,7 @@ namespace Subassembly
 				//Compile codes
 				if( File.Exists(dllFile) )
 					File.Delete(dllFile);
-				CompileCodes(codes, assembliesReferenes, dllFile);
+				CompileCodes(codes, assembliesReferenced, dllFile);
                 
                 
 			}
